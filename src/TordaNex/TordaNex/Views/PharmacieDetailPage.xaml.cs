@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace TordaNex.Views
+{
+    public partial class PharmacieDetailPage : ContentPage
+    {
+        public PharmacieDetailPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

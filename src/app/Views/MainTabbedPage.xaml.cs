@@ -1,0 +1,17 @@
+using TordaNex.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static TordaNex.Global.Utilities;
+
+namespace TordaNex.Views
+{
+    public partial class MainTabbedPage : TabbedPage
+    {
+        #region constructor
+        public MainTabbedPage()
+        {
+            InitializeComponent();
+        }
+        #endregion
+    }
+}
