@@ -1,8 +1,10 @@
 using Acr.UserDialogs;
+using TordaNex.Services;
 using TordaNex.ViewModels;
 using TordaNex.Views;
 using MonkeyCache.SQLite;
 using Prism;
+using Prism.DryIoc;
 using Prism.Ioc;
 using Prism.Navigation;
 using System;
@@ -14,7 +16,7 @@ using Xamarin.Forms.Xaml;
 namespace TordaNex
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class App
+    public partial class App : PrismApplication
     {
         public App() : this(null) { }
 
@@ -62,6 +64,22 @@ namespace TordaNex
             }
 
             await navigateToMainPage();
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<LoginPage>();
+            containerRegistry.RegisterForNavigation<MainTabbedPage>();
+            containerRegistry.RegisterForNavigation<LastRequestDetailPage>();
+            containerRegistry.RegisterForNavigation<ImageViewerPage>();
+            containerRegistry.RegisterForNavigation<PharmacieDetailPage>();
+
+            var chat = new ChatService();
+            containerRegistry.RegisterInstance<IChatService>(chat);
+            containerRegistry.RegisterInstance(chat);
+            containerRegistry.RegisterSingleton<IEvmetiaRestService, EvmetiaRestService>();
+            containerRegistry.RegisterInstance(UserDialogs.Instance);
         }
     }
 }

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using TordaNex.Global;
 using Prism.Navigation;
 using System.Net.Http;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using TordaNex.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static TordaNex.Global.Utilities;
 
 namespace TordaNex.Views
 {

@@ -1,0 +1,9 @@
+using System.Globalization;
+
+namespace TordaNex
+{
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+    }
+}

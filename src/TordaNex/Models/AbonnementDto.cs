@@ -1,0 +1,6 @@
+namespace TordaNex.Models
+{
+    public class AbonnementDto
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace TordaNex.Models
+{
+    public class RegisterModelDto
+    {
+        public string Username { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace TordaNex.Models
+{
+    public enum Statut
+    {
+        NOUVELLE = 0,
+        TRAITEE = 1
+    }
+}

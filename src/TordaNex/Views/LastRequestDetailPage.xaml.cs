@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace TordaNex.Views
+{
+    public partial class LastRequestDetailPage : ContentPage
+    {
+        public LastRequestDetailPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
