@@ -136,7 +136,7 @@ namespace TordaNex.ViewModels
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                this.ExecuteGetDataCommand();
+                await GetData();
                 if (!String.IsNullOrEmpty(badgeText) && badgeText != "DECREMENTER")
                 {
 
