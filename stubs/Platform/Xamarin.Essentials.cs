@@ -31,12 +31,11 @@ namespace Xamarin.Essentials
             return Task.CompletedTask;
         }
 
-        public static bool Remove(string key)
+        public static void Remove(string key)
         {
             var entries = Read();
-            var removed = entries.Remove(key);
+            entries.Remove(key);
             Write(entries);
-            return removed;
         }
     }
 

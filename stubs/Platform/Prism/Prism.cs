@@ -2,27 +2,17 @@
 // events and the behaviour that turns a list's tap into a command.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Xamarin.Forms;
 
 namespace Prism.Mvvm
 {
-    public abstract class BindableBase : INotifyPropertyChanged
+    // No change notification: the stand-in's bindings read the view model each time the phone shows it.
+    public abstract class BindableBase
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(storage, value))
-                return false;
-            storage = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            return true;
-        }
+        protected void SetProperty<T>(ref T storage, T value) => storage = value;
     }
 
     public static class ViewModelLocator

@@ -151,7 +151,7 @@ namespace Xamarin.Forms
         public object Item { get; }
     }
 
-    public enum GestureStatus { Started, Running, Completed }
+    public enum GestureStatus { Started, Running }
 
     public class PinchGestureUpdatedEventArgs : EventArgs
     {
@@ -164,12 +164,11 @@ namespace Xamarin.Forms
     {
         public event EventHandler<PinchGestureUpdatedEventArgs> PinchUpdated;
 
-        // What the phone's touch screen reports for one pinch: started, running at that scale, completed.
+        // What the phone's touch screen reports for one pinch: started, then running at that scale.
         public void SendPinch(double scale)
         {
             PinchUpdated?.Invoke(this, new PinchGestureUpdatedEventArgs(GestureStatus.Started, 1));
             PinchUpdated?.Invoke(this, new PinchGestureUpdatedEventArgs(GestureStatus.Running, scale));
-            PinchUpdated?.Invoke(this, new PinchGestureUpdatedEventArgs(GestureStatus.Completed, 1));
         }
     }
 

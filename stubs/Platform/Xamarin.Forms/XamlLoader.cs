@@ -16,7 +16,7 @@ namespace Xamarin.Forms.Xaml
 
     public enum XamlCompilationOptions { Compile }
 
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly)]
+    [AttributeUsage(AttributeTargets.Class)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
