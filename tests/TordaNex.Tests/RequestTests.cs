@@ -50,6 +50,15 @@ namespace TordaNex.Tests
         }
 
         [Fact]
+        public void Live_requests_come_again_once_the_server_is_back_after_a_failed_reconnection()
+        {
+            using var session = new Session();
+            var output = session.Phone(Commands((Action)session.StopServer, "wait 6", (Action)session.StartServer, "wait 6", (Action)(() => session.Post("/api/RequestLocations", NewRequest)), "wait 3"));
+
+            Assert.Contains("[notification] TordaNex: Vous avez", output);
+        }
+
+        [Fact]
         public void Tapping_the_notification_opens_the_main_tabs()
         {
             using var session = new Session();
@@ -84,6 +93,7 @@ namespace TordaNex.Tests
             Assert.Contains("|Produit12| [4] |(Prix)|", output);
             Assert.Contains("|Produit34|", output);
             Assert.Contains("|Produit56|", output);
+            Assert.DoesNotContain("|Produit|", output);
             Assert.Contains("[19] (Envoyer la réponse)\n[20] (Décliner)", output);
             Assert.DoesNotContain("(Décliner)", LastScreen(output));
             var declined = session.Requests().Single(r => (int)r["id"] == 3)["response"];

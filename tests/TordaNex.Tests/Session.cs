@@ -19,16 +19,15 @@ namespace TordaNex.Tests
         public static readonly string[] Login = { "type 1 pharma1", "type 2 1234", "tap 3" };
 
         readonly string _folder = Path.Combine(Path.GetTempPath(), "tordanex-" + Guid.NewGuid().ToString("N"));
-        readonly WebApplication _server;
+        WebApplication _server;
         readonly HttpClient _client = new HttpClient();
-        public string Url { get; }
+        public string Url { get; private set; } = "http://127.0.0.1:0";
 
         public Session()
         {
             Directory.CreateDirectory(Path.Combine(_folder, "uploads"));
             File.Copy(Path.Combine(AppContext.BaseDirectory, "data.json"), Path.Combine(_folder, "data.json"));
-            _server = EvmetiaServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" }, _folder);
-            _server.StartAsync().Wait();
+            StartServer();
             Url = _server.Urls.First();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_folder, "phone"));
         }
@@ -71,6 +70,12 @@ namespace TordaNex.Tests
         }
 
         public void StopServer() => _server.StopAsync().Wait();
+
+        public void StartServer()
+        {
+            _server = EvmetiaServer.Create(new[] { "--urls", Url, "--Logging:LogLevel:Default=Warning" }, _folder);
+            _server.StartAsync().Wait();
+        }
 
         public void Dispose()
         {

@@ -28,20 +28,23 @@ namespace TordaNex.Services
             })
             .Build();
 
-            // Reconnect after a random delay when the connection closes.
+            // Reconnect after a random delay when the connection closes, until it is back.
             hubConnection.Closed += async (error) =>
             {
                 OnConnectionClosed?.Invoke(this, new MessageEventArgs("Connection closed..."));
                 IsConnected = false;
 
-                await Task.Delay(random.Next(0, 5) * 1000);
-               
-                try
+                while (!IsConnected)
                 {
-                    await ConnectAsync();
-                }
-                catch (Exception ex)
-                {
+                    await Task.Delay(random.Next(0, 5) * 1000);
+
+                    try
+                    {
+                        await ConnectAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                    }
                 }
 
             };

@@ -194,7 +194,7 @@ namespace TordaNex.ViewModels {
                 string comments = "";
                 if (Ordonnance.Comments!=null) comments = Ordonnance.Comments;
 
-                var ids = comments.Split(" ;,".ToCharArray());
+                var ids = comments.Split(" ;,".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (var i in ids)
                 {
