@@ -172,7 +172,7 @@ namespace TordaNex.ViewModels {
 
             HaveAllProducts = true;
 
-            IsButtonVisible = this.Ordonnance.Statut == 0;
+            IsButtonVisible = this.Ordonnance.Statut == Statut.NOUVELLE;
             Products = new ObservableCollection<Product>();
             if (Ordonnance.Products.Count > 0)
             {
