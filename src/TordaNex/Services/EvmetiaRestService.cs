@@ -106,7 +106,7 @@ namespace TordaNex.Services
             // If unexpired cache exists, use cache
             if (!Barrel.Current.IsExpired(uri.AbsolutePath))
             {
-                return Barrel.Current.Get<List<TypeAbonnementDto>>(uri.AbsolutePath); ;
+                return Barrel.Current.Get<List<TypeAbonnementDto>>(uri.AbsolutePath);
             }
 
             HttpResponseMessage response = null;
@@ -224,7 +224,7 @@ namespace TordaNex.Services
 
             if (!Barrel.Current.IsExpired("CurrentUser"))
             {
-                return Barrel.Current.Get<User>("CurrentUser"); ;
+                return Barrel.Current.Get<User>("CurrentUser");
             }
 
             dlg.ShowLoading(loadinMessage);
@@ -301,7 +301,7 @@ namespace TordaNex.Services
             // If unexpired cache exists, use cache
             if (!Barrel.Current.IsExpired(uri.AbsolutePath))
             {
-                return Barrel.Current.Get<List<Pharmacie>>(uri.AbsolutePath); ;
+                return Barrel.Current.Get<List<Pharmacie>>(uri.AbsolutePath);
             }
 
             dlg.ShowLoading(loadinMessage);
