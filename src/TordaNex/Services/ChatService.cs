@@ -24,7 +24,7 @@ namespace TordaNex.Services
             // Building
             hubConnection = new HubConnectionBuilder()
             .WithUrl(Config.ApiUrl + "/hubs/chat", options => {
-                options.AccessTokenProvider = async () => await Task.FromResult(await _myAccessToken());
+                options.AccessTokenProvider = async () => await _myAccessToken();
             })
             .Build();
 
