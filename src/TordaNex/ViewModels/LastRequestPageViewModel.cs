@@ -140,7 +140,7 @@ namespace TordaNex.ViewModels
                 if (!String.IsNullOrEmpty(badgeText) && badgeText != "DECREMENTER")
                 {
 
-                    LocalNotification locScheduledNotification = new LocalNotification()
+                    LocalNotification notification = new LocalNotification()
                     {
                         NotificationId = 110,
                         Title = "TordaNex",
@@ -148,7 +148,7 @@ namespace TordaNex.ViewModels
                         ReturningData = "Dummy data",
                     };
 
-                    _localNotifications.Show(locScheduledNotification);
+                    _localNotifications.Show(notification);
 
                     _audio.PlayAudio();
                 }
@@ -171,19 +171,19 @@ namespace TordaNex.ViewModels
                     GroupName = group.Key,
                     Items = group.ToList()
                   });
-            foreach (var data1 in itemGroupedBy )
+            foreach (var dayGroup in itemGroupedBy )
             {
-                GroupedRequestLocationDto personGroupList =  new GroupedRequestLocationDto() { LongName = data1.GroupName.ToLongDateString() };
+                GroupedRequestLocationDto requestGroup =  new GroupedRequestLocationDto() { LongName = dayGroup.GroupName.ToLongDateString() };
                 
-                foreach (var item in data1.Items) {
+                foreach (var item in dayGroup.Items) {
                     if (!string.IsNullOrEmpty(item.FileName) && item.FileName.StartsWith("."))
                     {
                         item.FileName = Config.ApiUrl + "/" + item.FileName.Remove(0, 2);
                     }
-                    personGroupList.Add(item);
+                    requestGroup.Add(item);
                 }
 
-                newDataSource.Add(personGroupList);
+                newDataSource.Add(requestGroup);
             }
             return newDataSource;
         }
