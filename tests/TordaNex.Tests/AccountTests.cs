@@ -4,7 +4,7 @@ using static TordaNex.Tests.Session;
 
 namespace TordaNex.Tests
 {
-    // J1 start, J2 login, J10 profile and logout.
+    // The start, login, the profile and logout.
     public class AccountTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using static TordaNex.Tests.Session;
 
 namespace TordaNex.Tests
 {
-    // J8 pharmacies on duty, J9 pharmacy detail.
+    // The pharmacies on duty and a pharmacy's detail.
     public class PharmacieTests
     {
         const string OnDuty = "[1] Pharmacie du Soleil Avenue Kennedy, Yaoundé\n[2] Pharmacie de la Cathédrale Rue Nachtigal, Yaoundé\n[3] Pharmacie Bastos Quartier Bastos, Yaoundé\n[4] Requêtes";

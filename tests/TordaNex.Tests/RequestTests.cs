@@ -5,7 +5,7 @@ using static TordaNex.Tests.Session;
 
 namespace TordaNex.Tests
 {
-    // J3 to J7: the requests tab, live requests, the notification, answering, the prescription image.
+    // The requests tab, live requests, the notification, answering, the prescription image.
     public class RequestTests
     {
         const string NewRequest = "{\"pharmacien\":\"pharma1\",\"comments\":\"7\"}";
